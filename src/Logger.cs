@@ -2,6 +2,7 @@ using System;
 using Serilog;
 using Serilog.Events;
 using Tobii.Gaming.Common.Net.Abstractions;
+using ILogger = Tobii.Gaming.Common.Net.Abstractions.ILogger;
 
 namespace SoldaFen
 {

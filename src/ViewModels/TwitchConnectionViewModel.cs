@@ -69,7 +69,7 @@ namespace SoldaFen.ViewModels
         /// Called when deactivating.
         /// </summary>
         /// <param name="close">Indicates whether or not this instance is being closed.</param>
-        protected override void OnDeactivate(bool close)
+        protected override Task OnDeactivateAsync(bool close, System.Threading.CancellationToken cancellationToken)
         {
             // The unsubscribe happens only on close. The wizard deactivates this screen with close
             // set to true when leaving its page, so each instance it creates releases the client.
@@ -82,6 +82,7 @@ namespace SoldaFen.ViewModels
                 _client.LogoutFailed -= OnTwitchLogoutFailed;
                 _client.StreamLiveStatusUpdate -= OnStreamLiveStatusUpdate;
             }
+            return Task.CompletedTask;
         }
 
         public bool IsTwitchConnected

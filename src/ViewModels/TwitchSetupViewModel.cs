@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using SoldaFen.Model;
 using Tobii.Statistics;
@@ -19,6 +21,7 @@ namespace SoldaFen.ViewModels
         private readonly Page _firstPage;
         private readonly Page _lastPage;
         private readonly string _statisticsPrefix;
+        private bool _enabledBeforeSyncMode;
 
         public TwitchSetupViewModel(
             GeneralSettings generalSettings,
@@ -56,11 +59,11 @@ namespace SoldaFen.ViewModels
 
         public bool IsSyncOnly { get; }
 
-        protected override void OnActivate()
+        protected override Task OnActivateAsync(CancellationToken cancellationToken)
         {
             _statistics.RecordEvent(_statisticsPrefix + "start", "");
 
-            base.OnActivate();
+            return base.OnActivateAsync(cancellationToken);
         }
 
         public void OpenTwitchExtensionPage()
@@ -168,7 +171,7 @@ namespace SoldaFen.ViewModels
             // Only the full wizard marks itself as shown.
             if (!IsSyncOnly) _generalSettings.TwitchSetupWizardShown = true;
             (Parent as IScreen)?.Refresh();
-            TryClose();
+            TryCloseAsync();
         }
 
         private enum Page
@@ -192,7 +195,7 @@ namespace SoldaFen.ViewModels
                 case Page.ConnectToTwitch:
                     // Closing the screen makes it drop its client subscriptions. Coming back
                     // creates a new one.
-                    TwitchConnection.DeactivateItem(TwitchConnection.ActiveItem, true);
+                    TwitchConnection.DeactivateItemAsync(TwitchConnection.ActiveItem, true);
                     break;
 
                 case Page.OpenBroadcastSoftware:
@@ -205,7 +208,7 @@ namespace SoldaFen.ViewModels
                     break;
 
                 case Page.CustomizeVisualization:
-                    VisualizationSettings.DeactivateItem(VisualizationSettings.ActiveItem, true);
+                    VisualizationSettings.DeactivateItemAsync(VisualizationSettings.ActiveItem, true);
                     break;
                 }
             }
@@ -215,7 +218,7 @@ namespace SoldaFen.ViewModels
                 switch (toPage.Value)
                 {
                 case Page.ConnectToTwitch:
-                    TwitchConnection.ActivateItem(_createTwitchConnectionViewModel());
+                    TwitchConnection.ActivateItemAsync(_createTwitchConnectionViewModel());
                     break;
 
                 case Page.InstallTwitchExtension:
@@ -231,18 +234,25 @@ namespace SoldaFen.ViewModels
                     break;
                     
                 case Page.CustomizeVisualization:
-                    VisualizationSettings.ActivateItem(_createVisualizationSettingsViewModel(true));
+                    VisualizationSettings.ActivateItemAsync(_createVisualizationSettingsViewModel(true));
                     break;
                 }
             }
         }
 
+        /// <summary>
+        /// The overlay and the stream stay on through sync mode, so that the overlay in the
+        /// broadcast can be lined up with the extension. Leaving it gives Enabled back.
+        /// </summary>
         private void ActivateSyncMode()
         {
+            _enabledBeforeSyncMode = _generalSettings.Enabled;
+            _generalSettings.Enabled = true;
         }
 
         private void DeactivateSyncMode()
         {
+            _generalSettings.Enabled = _enabledBeforeSyncMode;
         }
 
         private static bool IsSyncModeActive(Page? page)

@@ -1,0 +1,15 @@
+namespace SoldaFen.Abstractions
+{
+    /// <summary>
+    /// The running application as the screens see it.
+    /// </summary>
+    public interface IApplication
+    {
+        string Name { get; }
+        string Version { get; }
+
+        void Show();
+        void Hide();
+        void Quit();
+    }
+}

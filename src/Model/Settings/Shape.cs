@@ -1,0 +1,9 @@
+namespace SoldaFen.Model.Settings
+{
+    public enum Shape
+    {
+        Bubble,
+        Solid,
+        Heatmap
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace SoldaFen.Model.Twitch
+{
+    public interface ILatencyCalculator
+    {
+        Task CalculateLatency();
+    }
+}

@@ -1,0 +1,9 @@
+using Squirrel;
+
+namespace SoldaFen.Updates
+{
+    public interface IUpdateManagerFactory
+    {
+        UpdateManager CreateUpdateManager();
+    }
+}
