@@ -24,6 +24,7 @@ namespace SoldaFen.ViewModels
         private readonly IWindowManager _windowManager;
         private readonly IUsageStatistics _statistics;
         private readonly GlobalHotkey _toggleHotkey;
+        private IScreen _termsOfUse;
 
         public RootViewModel(
             GeneralSettings generalSettings,
@@ -54,10 +55,8 @@ namespace SoldaFen.ViewModels
             }
             else
             {
-                // Accepting is the only way the terms close: navigation waits for them.
-                var termsOfUse = createTermsOfUseViewModel();
-                termsOfUse.Deactivated += OnTermsOfUseDeactivated;
-                ActivateItemAsync(termsOfUse);
+                _termsOfUse = createTermsOfUseViewModel();
+                ActivateItemAsync(_termsOfUse);
             }
         }
 
@@ -83,14 +82,21 @@ namespace SoldaFen.ViewModels
             return Task.CompletedTask;
         }
 
-        private Task OnTermsOfUseDeactivated(object sender, DeactivationEventArgs e)
+        /// <summary>
+        /// Accepting is the only way the terms close, as navigation waits for them. Home is shown
+        /// once they have closed.
+        /// </summary>
+        public override async Task DeactivateItemAsync(IScreen item, bool close, CancellationToken cancellationToken = default)
         {
-            if (!e.WasClosed)
-                return Task.CompletedTask;
+            await base.DeactivateItemAsync(item, close, cancellationToken);
 
-            _generalSettings.TermsOfUseAccepted = true;
-            NotifyOfPropertyChange(nameof(CanNavigate));
-            return ShowHome();
+            if (close && item == _termsOfUse && ActiveItem == null)
+            {
+                _termsOfUse = null;
+                _generalSettings.TermsOfUseAccepted = true;
+                NotifyOfPropertyChange(nameof(CanNavigate));
+                await ShowHome();
+            }
         }
     }
 }

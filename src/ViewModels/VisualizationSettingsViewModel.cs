@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using SoldaFen.Model;
 using SoldaFen.Model.Settings;
-using SettingsColor = SoldaFen.Model.Settings.Color;
 using Tobii.Statistics;
 
 namespace SoldaFen.ViewModels
@@ -32,13 +31,13 @@ namespace SoldaFen.ViewModels
         public System.Windows.Media.Color Color
         {
             get { return _visualizationSettings.Color.ToMediaColor(); }
-            set { _visualizationSettings.Color = SettingsColor.FromMediaColor(value); Record(value); }
+            set { _visualizationSettings.Color = value.ToSettingsColor(); Record(value); }
         }
 
         public System.Windows.Media.Color BackgroundColor
         {
             get { return _visualizationSettings.BackgroundColor.ToMediaColor(); }
-            set { _visualizationSettings.BackgroundColor = SettingsColor.FromMediaColor(value); Record(value); }
+            set { _visualizationSettings.BackgroundColor = value.ToSettingsColor(); Record(value); }
         }
 
         public Array Shapes => Enum.GetValues(typeof(Shape));

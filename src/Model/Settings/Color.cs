@@ -27,9 +27,16 @@ namespace SoldaFen.Model.Settings
 
         [DataMember]
         public byte B { get; set; }
+    }
 
-        public System.Windows.Media.Color ToMediaColor() => System.Windows.Media.Color.FromArgb(A, R, G, B);
+    /// <summary>
+    /// The conversions to and from WPF colours stand apart from Color, so that serializing a Color
+    /// needs no WPF assembly.
+    /// </summary>
+    public static class MediaColorExtensions
+    {
+        public static System.Windows.Media.Color ToMediaColor(this Color color) => System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
 
-        public static Color FromMediaColor(System.Windows.Media.Color color) => new Color(color.A, color.R, color.G, color.B);
+        public static Color ToSettingsColor(this System.Windows.Media.Color color) => new Color(color.A, color.R, color.G, color.B);
     }
 }

@@ -110,7 +110,7 @@ namespace SoldaFen.Model.Twitch
             {
                 return JsonConvert.DeserializeObject<T>(responseBody);
             }
-            catch (JsonSerializationException e)
+            catch (JsonException e)
             {
                 _logger.Write(LogEntrySeverity.Error, e, $"Cannot deserialize response: {responseBody}");
             }

@@ -55,6 +55,8 @@ namespace SoldaFen.Model.Twitch
 
                 //Write the buffer to dataOut
                 dataOut.Write(readBuffer, 0, readBuffer.Length);
+                // and capture it, so the captured content is whole once the last pass is done
+                _memoryStream.Write(readBuffer, 0, readBuffer.Length);
                 // Input that is not consumed is offered again on the next call. With 100 bytes in
                 // and room for 64, 64 are read now and the other 36 later.
                 dataInRead = dataOut.Length;
