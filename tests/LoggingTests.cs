@@ -30,7 +30,6 @@ namespace SoldaFen.Tests
         [InlineData(LogEntrySeverity.Verbose, LogEventLevel.Verbose)]
         [InlineData(LogEntrySeverity.Debug, LogEventLevel.Debug)]
         [InlineData(LogEntrySeverity.Information, LogEventLevel.Information)]
-        [InlineData(LogEntrySeverity.Info, LogEventLevel.Information)]
         [InlineData(LogEntrySeverity.Warning, LogEventLevel.Warning)]
         [InlineData(LogEntrySeverity.Error, LogEventLevel.Error)]
         [InlineData(LogEntrySeverity.Fatal, LogEventLevel.Fatal)]

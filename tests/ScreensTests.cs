@@ -83,13 +83,15 @@ namespace SoldaFen.Tests
         [Fact]
         public async Task NewVersionMessageIsShownInADialog()
         {
-            CreateRoot();
+            // The aggregator holds its handlers weakly; the main window holds the root.
+            var root = CreateRoot();
             Assert.True(_eventAggregator.HandlerExistsFor(typeof(NewVersionInstalledMessage)));
 
-            await _eventAggregator.PublishOnUIThreadAsync(new NewVersionInstalledMessage(new Version(2, 1, 0)));
+            await _eventAggregator.PublishOnCurrentThreadAsync(new NewVersionInstalledMessage(new Version(2, 1, 0)));
 
             var dialog = Assert.IsType<UserMessageDialogViewModel>(Assert.Single(_windowManager.Dialogs));
             Assert.Contains("2.1.0", dialog.Message);
+            GC.KeepAlive(root);
         }
 
         [Fact]

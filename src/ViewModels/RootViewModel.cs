@@ -46,8 +46,9 @@ namespace SoldaFen.ViewModels
             _toggleHotkey = toggleHotkey;
             DisplayName = $"{application.Name} {application.Version}";
 
-            // From here on a handler exists, so the update task can publish its message.
-            eventAggregator.SubscribeOnUIThread(this);
+            // From here on a handler exists, so the update task can publish its message. It
+            // publishes on the UI thread, where the handler then runs.
+            eventAggregator.SubscribeOnPublishedThread(this);
 
             if (_generalSettings.TermsOfUseAccepted)
             {
