@@ -1,4 +1,5 @@
 // Stand-in for the WPF part of Caliburn.Micro: the attached properties that the views use.
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,8 +22,8 @@ namespace Caliburn.Micro
     }
 
     /// <summary>
-    /// Message.Attach names a method of the button's DataContext that a click calls; an async
-    /// method is awaited.
+    /// Message.Attach names a method of the button's DataContext that a click calls, with the
+    /// defaults of its optional parameters; an async method is awaited.
     /// </summary>
     public static class Message
     {
@@ -37,8 +38,9 @@ namespace Caliburn.Micro
         private static async void OnClick(object sender, RoutedEventArgs e)
         {
             var target = ((FrameworkElement)sender).DataContext;
-            var method = target?.GetType().GetMethod(GetAttach((DependencyObject)sender), System.Type.EmptyTypes);
-            if (method?.Invoke(target, null) is Task task)
+            var name = GetAttach((DependencyObject)sender);
+            var method = target?.GetType().GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters().All(p => p.IsOptional));
+            if (method?.Invoke(target, method.GetParameters().Select(p => p.DefaultValue).ToArray()) is Task task)
                 await task;
         }
     }
