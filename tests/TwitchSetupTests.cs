@@ -78,6 +78,25 @@ namespace SoldaFen.Tests
         }
 
         [Fact]
+        public async Task ClosingByTheParentOnASyncPageGivesEnabledBack()
+        {
+            _settings.Enabled = false;
+            var parent = new Conductor<IScreen>();
+            await ((IActivate)parent).ActivateAsync();
+            var wizard = await StartWizard(false);
+            await parent.ActivateItemAsync(wizard);
+            wizard.MoveToNextPage();
+            wizard.MoveToNextPage();
+            Assert.True(_settings.Enabled);
+
+            await parent.DeactivateItemAsync(wizard, true);
+
+            Assert.False(_settings.Enabled);
+            Assert.False(_settings.TwitchSetupWizardShown);
+            Assert.DoesNotContain(_statistics.Events, e => e.StartsWith("wizard.twitch.skip") || e.StartsWith("wizard.twitch.complete"));
+        }
+
+        [Fact]
         public async Task SkippingTheFullWizardMarksItShown()
         {
             var wizard = await StartWizard(false);

@@ -66,6 +66,15 @@ namespace SoldaFen.ViewModels
             return base.OnActivateAsync(cancellationToken);
         }
 
+        protected override Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
+        {
+            // Closed by its parent on a sync page (the user left Settings), sync mode still ends.
+            // After the wizard's own Close() this gives the same value back again.
+            if (close && IsSyncModeActive(_selectedPage)) DeactivateSyncMode();
+
+            return base.OnDeactivateAsync(close, cancellationToken);
+        }
+
         public void OpenTwitchExtensionPage()
         {
             _statistics.RecordEvent("twitch.extension_page.open", "");
