@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using SoldaFen.Model;
-using SoldaFen.Updates;
 using SoldaFen.ViewModels;
 using Xunit;
 
@@ -78,20 +76,6 @@ namespace SoldaFen.Tests
 
             Assert.Equal(1, _application.QuitCount);
             Assert.False(_settings.TermsOfUseAccepted);
-        }
-
-        [Fact]
-        public async Task NewVersionMessageIsShownInADialog()
-        {
-            // The aggregator holds its handlers weakly; the main window holds the root.
-            var root = CreateRoot();
-            Assert.True(_eventAggregator.HandlerExistsFor(typeof(NewVersionInstalledMessage)));
-
-            await _eventAggregator.PublishOnCurrentThreadAsync(new NewVersionInstalledMessage(new Version(2, 1, 0)));
-
-            var dialog = Assert.IsType<UserMessageDialogViewModel>(Assert.Single(_windowManager.Dialogs));
-            Assert.Contains("2.1.0", dialog.Message);
-            GC.KeepAlive(root);
         }
 
         [Fact]

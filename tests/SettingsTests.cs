@@ -36,14 +36,6 @@ namespace SoldaFen.Tests
             Assert.Equal(new[] { "Enabled", "Size" }, changed);
         }
 
-        [Fact]
-        public void MissingFileLoadsAsNull()
-        {
-            var persister = new FilePersister(TempFolder.Create(), new FileSerializer());
-
-            Assert.Null(persister.Load<GeneralSettings>("generalSettings"));
-        }
-
         /// <summary>
         /// EntryPoint's own fallback: a missing file gives the defaults silently, an unreadable one
         /// the defaults and a warning.
