@@ -27,7 +27,6 @@ namespace SoldaFen.Tests
         public string Version => "1.0.0";
         public int QuitCount { get; private set; }
 
-        public void Show() { }
         public void Hide() { }
         public void Quit() => QuitCount++;
     }

@@ -8,7 +8,6 @@ namespace SoldaFen.Abstractions
         string Name { get; }
         string Version { get; }
 
-        void Show();
         void Hide();
         void Quit();
     }

@@ -23,22 +23,64 @@ namespace SoldaFen.Model
         /// Whether the overlay is shown and gaze is streamed.
         /// </summary>
         [DataMember]
-        public bool Enabled { get => _enabled; set => Set(ref _enabled, value); }
+        public bool Enabled
+        {
+            get { return _enabled; }
+            set
+            {
+                Set(ref _enabled, value);
+            }
+        }
 
         [DataMember]
-        public string TwitchApiKey { get => _twitchApiKey; set => Set(ref _twitchApiKey, value); }
+        public string TwitchApiKey
+        {
+            get { return _twitchApiKey; }
+            set
+            {
+                Set(ref _twitchApiKey, value);
+            }
+        }
 
         [DataMember]
-        public float TwitchLatency { get => _twitchLatency; set => Set(ref _twitchLatency, value); }
+        public float TwitchLatency
+        {
+            get { return _twitchLatency; }
+            set
+            {
+                Set(ref _twitchLatency, value);
+            }
+        }
 
         [DataMember]
-        public bool IsHiddenInStreamByDefault { get => _isHiddenInStreamByDefault; set => Set(ref _isHiddenInStreamByDefault, value); }
+        public bool IsHiddenInStreamByDefault
+        {
+            get { return _isHiddenInStreamByDefault; }
+            set
+            {
+                Set(ref _isHiddenInStreamByDefault, value);
+            }
+        }
 
         [DataMember]
-        public bool TwitchSetupWizardShown { get => _twitchSetupWizardShown; set => Set(ref _twitchSetupWizardShown, value); }
+        public bool TwitchSetupWizardShown
+        {
+            get { return _twitchSetupWizardShown; }
+            set
+            {
+                Set(ref _twitchSetupWizardShown, value);
+            }
+        }
 
         [DataMember]
-        public bool TermsOfUseAccepted { get => _termsOfUseAccepted; set => Set(ref _termsOfUseAccepted, value); }
+        public bool TermsOfUseAccepted
+        {
+            get { return _termsOfUseAccepted; }
+            set
+            {
+                Set(ref _termsOfUseAccepted, value);
+            }
+        }
 
         /// <summary>
         /// The serializer runs no constructor, which is where notifying is turned on.

@@ -32,32 +32,88 @@ namespace SoldaFen.Model
         };
 
         [DataMember]
-        public Color Color { get => _color; set => Set(ref _color, value); }
+        public Color Color
+        {
+            get { return _color; }
+            set
+            {
+                Set(ref _color, value);
+            }
+        }
 
         [DataMember]
-        public Color BackgroundColor { get => _backgroundColor; set => Set(ref _backgroundColor, value); }
+        public Color BackgroundColor
+        {
+            get { return _backgroundColor; }
+            set
+            {
+                Set(ref _backgroundColor, value);
+            }
+        }
 
         [DataMember]
-        public Shape Shape { get => _shape; set => Set(ref _shape, value); }
+        public Shape Shape
+        {
+            get { return _shape; }
+            set
+            {
+                Set(ref _shape, value);
+            }
+        }
 
         /// <summary>Size, Trail, Responsiveness and Decay range from 0 to 1.</summary>
         [DataMember]
-        public float Size { get => _size; set => Set(ref _size, value); }
+        public float Size
+        {
+            get { return _size; }
+            set
+            {
+                Set(ref _size, value);
+            }
+        }
 
         [DataMember]
-        public float Trail { get => _trail; set => Set(ref _trail, value); }
+        public float Trail
+        {
+            get { return _trail; }
+            set
+            {
+                Set(ref _trail, value);
+            }
+        }
 
         [DataMember]
-        public float Responsiveness { get => _responsiveness; set => Set(ref _responsiveness, value); }
+        public float Responsiveness
+        {
+            get { return _responsiveness; }
+            set
+            {
+                Set(ref _responsiveness, value);
+            }
+        }
 
         [DataMember]
-        public float Decay { get => _decay; set => Set(ref _decay, value); }
+        public float Decay
+        {
+            get { return _decay; }
+            set
+            {
+                Set(ref _decay, value);
+            }
+        }
 
         /// <summary>
         /// Whether the overlay also marks gaze that falls off the screen.
         /// </summary>
         [DataMember]
-        public bool Offscreen { get => _offscreen; set => Set(ref _offscreen, value); }
+        public bool Offscreen
+        {
+            get { return _offscreen; }
+            set
+            {
+                Set(ref _offscreen, value);
+            }
+        }
 
         /// <summary>
         /// The serializer runs no constructor, which is where notifying is turned on.

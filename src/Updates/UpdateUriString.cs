@@ -13,7 +13,5 @@ namespace SoldaFen.Updates
         public string Value { get; }
 
         public static explicit operator UpdateUriString(string value) => new UpdateUriString(value);
-
-        public override string ToString() => Value;
     }
 }

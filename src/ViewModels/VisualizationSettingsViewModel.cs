@@ -31,13 +31,21 @@ namespace SoldaFen.ViewModels
         public System.Windows.Media.Color Color
         {
             get { return _visualizationSettings.Color.ToMediaColor(); }
-            set { _visualizationSettings.Color = value.ToSettingsColor(); Record(value); }
+            set
+            {
+                _visualizationSettings.Color = value.ToSettingsColor();
+                Record(value);
+            }
         }
 
         public System.Windows.Media.Color BackgroundColor
         {
             get { return _visualizationSettings.BackgroundColor.ToMediaColor(); }
-            set { _visualizationSettings.BackgroundColor = value.ToSettingsColor(); Record(value); }
+            set
+            {
+                _visualizationSettings.BackgroundColor = value.ToSettingsColor();
+                Record(value);
+            }
         }
 
         public Array Shapes => Enum.GetValues(typeof(Shape));
@@ -45,37 +53,61 @@ namespace SoldaFen.ViewModels
         public Shape Shape
         {
             get { return _visualizationSettings.Shape; }
-            set { _visualizationSettings.Shape = value; Record(value); }
+            set
+            {
+                _visualizationSettings.Shape = value;
+                Record(value);
+            }
         }
 
         public float Size
         {
             get { return _visualizationSettings.Size; }
-            set { _visualizationSettings.Size = value; Record(value); }
+            set
+            {
+                _visualizationSettings.Size = value;
+                Record(value);
+            }
         }
 
         public float Trail
         {
             get { return _visualizationSettings.Trail; }
-            set { _visualizationSettings.Trail = value; Record(value); }
+            set
+            {
+                _visualizationSettings.Trail = value;
+                Record(value);
+            }
         }
 
         public float Responsiveness
         {
             get { return _visualizationSettings.Responsiveness; }
-            set { _visualizationSettings.Responsiveness = value; Record(value); }
+            set
+            {
+                _visualizationSettings.Responsiveness = value;
+                Record(value);
+            }
         }
 
         public float Decay
         {
             get { return _visualizationSettings.Decay; }
-            set { _visualizationSettings.Decay = value; Record(value); }
+            set
+            {
+                _visualizationSettings.Decay = value;
+                Record(value);
+            }
         }
 
         public bool Offscreen
         {
             get { return _visualizationSettings.Offscreen; }
-            set { _visualizationSettings.Offscreen = value; Record(value); }
+            set
+            {
+                _visualizationSettings.Offscreen = value;
+                Record(value);
+            }
         }
 
         public bool IsPreviewVisible

@@ -16,17 +16,11 @@ namespace Squirrel
     {
         private static readonly Regex VersionInFileName = new Regex(@"-(\d+(\.\d+){1,3})-(full|delta)\.nupkg$", RegexOptions.IgnoreCase);
 
-        public ReleaseEntry(string sha1, string filename, long filesize, Version version)
+        public ReleaseEntry(Version version)
         {
-            SHA1 = sha1;
-            Filename = filename;
-            Filesize = filesize;
             Version = version;
         }
 
-        public string SHA1 { get; }
-        public string Filename { get; }
-        public long Filesize { get; }
         public Version Version { get; }
 
         /// <summary>
@@ -36,9 +30,9 @@ namespace Squirrel
         {
             var parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             var match = parts.Length == 3 ? VersionInFileName.Match(parts[1]) : Match.Empty;
-            if (!match.Success || !long.TryParse(parts[2], out var filesize))
+            if (!match.Success || !long.TryParse(parts[2], out _))
                 return null;
-            return new ReleaseEntry(parts[0], parts[1], filesize, Version.Parse(match.Groups[1].Value));
+            return new ReleaseEntry(Version.Parse(match.Groups[1].Value));
         }
     }
 

@@ -3,7 +3,7 @@ using SoldaFen.Model.Settings;
 namespace SoldaFen.Model.Overlay
 {
     /// <summary>
-    /// A colour as the overlay renderer reads it; each channel 0–255.
+    /// A color as the overlay renderer reads it; each channel 0–255.
     /// </summary>
     public struct OverlayColor
     {

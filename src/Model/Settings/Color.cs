@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace SoldaFen.Model.Settings
 {
     /// <summary>
-    /// A saved colour; each channel 0–255.
+    /// A saved color; each channel 0–255.
     /// </summary>
     [DataContract]
     public struct Color
@@ -30,7 +30,7 @@ namespace SoldaFen.Model.Settings
     }
 
     /// <summary>
-    /// The conversions to and from WPF colours stand apart from Color, so that serializing a Color
+    /// The conversions to and from WPF colors stand apart from Color, so that serializing a Color
     /// needs no WPF assembly.
     /// </summary>
     public static class MediaColorExtensions
