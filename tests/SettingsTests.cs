@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using SoldaFen.Model;
 using SoldaFen.Model.Settings;
 using Tobii.Gaming.Common.Net;
@@ -47,7 +46,7 @@ namespace SoldaFen.Tests
             var persister = new FilePersister(folder, new FileSerializer());
             var logger = new ListLogger();
             var defaults = GeneralSettings.Default;
-            var load = typeof(EntryPoint).GetMethod("LoadSettingsOrDefaults", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(typeof(GeneralSettings));
+            var load = EntryPointMethods.Get("LoadSettingsOrDefaults").MakeGenericMethod(typeof(GeneralSettings));
 
             Assert.Same(defaults, load.Invoke(null, new object[] { persister, "generalSettings", defaults, logger }));
             Assert.Empty(logger.Entries);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -89,6 +90,14 @@ namespace SoldaFen.Tests
         public BackendClient CreateClient(ILogger logger) => new BackendClient(new HttpClient { BaseAddress = BaseAddress }, logger);
 
         public void Dispose() => _listener.Close();
+    }
+
+    internal static class EntryPointMethods
+    {
+        /// <summary>
+        /// One of EntryPoint's private static methods, which the tests call as Main does.
+        /// </summary>
+        public static MethodInfo Get(string name) => typeof(EntryPoint).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static);
     }
 
     internal static class TempFolder

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using SoldaFen.Model;
@@ -13,8 +12,6 @@ namespace SoldaFen.Tests
 {
     public class UpdateTests
     {
-        private static MethodInfo EntryPointMethod(string name) => typeof(EntryPoint).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static);
-
         [Fact]
         public async Task ANewerReleaseIsShownByTheMainWindow()
         {
@@ -23,7 +20,7 @@ namespace SoldaFen.Tests
             var windowManager = new FakeWindowManager();
             var eventAggregator = new EventAggregator();
             var root = new RootViewModel(new GeneralSettings(), new FakeApplication(), () => new Screen(), () => new Screen(), () => new Screen(), eventAggregator, windowManager, new FakeStatistics(), null);
-            Func<Task> tryUpdate = () => (Task)EntryPointMethod("TryUpdateSquirrelApp").Invoke(null, new object[] { new UpdateManagerFactory((UpdateUriString)folder), logger, eventAggregator });
+            Func<Task> tryUpdate = () => (Task)EntryPointMethods.Get("TryUpdateSquirrelApp").Invoke(null, new object[] { new UpdateManagerFactory((UpdateUriString)folder), logger, eventAggregator });
 
             await tryUpdate();
             Assert.Empty(windowManager.Dialogs);
@@ -46,7 +43,7 @@ namespace SoldaFen.Tests
         [Fact]
         public void TheFirstUpdateUriArgumentWithOneEqualsSignWins()
         {
-            string UpdateUri(params string[] arguments) => (string)EntryPointMethod("GetSquirrelUpdateUri").Invoke(null, new object[] { arguments });
+            string UpdateUri(params string[] arguments) => (string)EntryPointMethods.Get("GetSquirrelUpdateUri").Invoke(null, new object[] { arguments });
 
             Assert.Equal("X", UpdateUri("other", "updateUri=X"));
             Assert.Equal("X", UpdateUri("updateUri=X", "updateUri=Y"));
