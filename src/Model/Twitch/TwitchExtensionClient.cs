@@ -229,6 +229,8 @@ namespace SoldaFen.Model.Twitch
             _screenBoundsObserver.Dispose();
             // Disabling stops the stream; the Next handler stays attached.
             _gazePointDataStream.IsEnabled = false;
+            _visualizationSettings.PropertyChanged -= SettingsPropertyChangedEventHandler;
+            _generalSettings.PropertyChanged -= SettingsPropertyChangedEventHandler;
         }
 
         #endregion

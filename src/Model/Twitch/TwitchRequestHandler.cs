@@ -145,6 +145,8 @@ namespace SoldaFen.Model.Twitch
                     OnAuthUrlResponse(content);
                 }
             }
+            // The body is not needed once its load is complete.
+            _responseDictionary.Remove(request.Identifier);
         }
 
         #endregion
