@@ -135,7 +135,7 @@ namespace SoldaFen.ViewModels
 
         public void TwitchLoginButton()
         {
-            _logger.Write(LogEntrySeverity.Info, "Showing login window...");
+            _logger.Write(LogEntrySeverity.Information, "Showing login window...");
 
             // Caliburn.Micro applies these settings to the dialog window. It is borderless and
             // transparent, has a resize grip, starts at 550 by 820 and uses manual placement.
@@ -156,7 +156,7 @@ namespace SoldaFen.ViewModels
 
         public Task TwitchLogoutButton()
         {
-            _logger.Write(LogEntrySeverity.Info, "Logout...");
+            _logger.Write(LogEntrySeverity.Information, "Logout...");
 
             // Success or failure is reported through LoggedOut or LogoutFailed, not through this
             // task's result.
@@ -180,8 +180,8 @@ namespace SoldaFen.ViewModels
 
         private void OnTwitchAuthSuccess(object sender, AuthSuccessEventArgs authSuccessEventArgs)
         {
-            _logger.Write(LogEntrySeverity.Info, "Twitch key is loaded");
-            _logger.Write(LogEntrySeverity.Info, "Twitch channel name: " + authSuccessEventArgs.ChannelName);
+            _logger.Write(LogEntrySeverity.Information, "Twitch key is loaded");
+            _logger.Write(LogEntrySeverity.Information, "Twitch channel name: " + authSuccessEventArgs.ChannelName);
             TwitchErrorText = string.Empty;
             // The key is saved so that a later instance sees a stored key, and shows the
             // validation error if the client is not authorized.

@@ -149,7 +149,7 @@ namespace SoldaFen.Model.Twitch
             switch (authResponse.Status)
             {
                 case 200:
-                    _logger.Write(LogEntrySeverity.Info, "ProcessAuthUrlResponse: Success");
+                    _logger.Write(LogEntrySeverity.Information, "ProcessAuthUrlResponse: Success");
                     // ApiKey must be set before ChannelName, because the setter may clear the
                     // name.
                     ApiKey = authResponse.Key;
@@ -167,7 +167,7 @@ namespace SoldaFen.Model.Twitch
         {
             if (!IsAuthorized)
             {
-                _logger.Write(LogEntrySeverity.Info, "Logout: Already logged out");
+                _logger.Write(LogEntrySeverity.Information, "Logout: Already logged out");
                 return;
             }
 
@@ -184,7 +184,7 @@ namespace SoldaFen.Model.Twitch
             {
                 case 200:
                 case 410:
-                    _logger.Write(LogEntrySeverity.Info, "Logout: Success");
+                    _logger.Write(LogEntrySeverity.Information, "Logout: Success");
                     ApiKey = null;
                     LoggedOut?.Invoke(this, EventArgs.Empty);
                     break;

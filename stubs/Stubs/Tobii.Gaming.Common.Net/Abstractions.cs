@@ -16,9 +16,7 @@ namespace Tobii.Gaming.Common.Net.Abstractions
         Information,
         Warning,
         Error,
-        Fatal,
-        /// <summary>A second name of Information.</summary>
-        Info = Information
+        Fatal
     }
 
     public interface IPersister
