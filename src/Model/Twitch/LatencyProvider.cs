@@ -30,12 +30,12 @@ namespace SoldaFen.Model.Twitch
             var serverTime = await GetServerTime();
             var afterTime = DateTime.UtcNow;
             // Half the round trip: an 80 ms round trip gives 40.
-            var rtt = (afterTime - beforeTime).TotalMilliseconds * 0.5;
+            var halfRoundTrip = (afterTime - beforeTime).TotalMilliseconds * 0.5;
             // Assumes the server stamped its time midway. Server 12:00:00.500, local after
             // 12:00:00.300 and a 40 ms half trip give an offset of 240 ms.
-            var diff = serverTime - afterTime + TimeSpan.FromMilliseconds(rtt);
+            var diff = serverTime - afterTime + TimeSpan.FromMilliseconds(halfRoundTrip);
             
-            var timeSyncData = new TimeSyncData(rtt * 2, diff.TotalMilliseconds);
+            var timeSyncData = new TimeSyncData(halfRoundTrip * 2, diff.TotalMilliseconds);
             _timeDiffQueue.Enqueue(timeSyncData);
 
             if (_timeDiffQueue.Count > TimeSyncBufferMaxSize)
