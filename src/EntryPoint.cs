@@ -148,10 +148,10 @@ namespace SoldaFen
 
                                                 using (var showWindowThread = new LoopThread("ShowWindowThread", TimeSpan.Zero, showEventReaction.React, logger, true))
                                                 using (var overlayProcess = new OverlayProcess(logger, visualizationSettings, generalSettings))
-                                                using (var loopThread = new LoopThread("TwitchExtensionClientThread", TimeSpan.Zero, twitchExtensionClient.SubscribeToGazeStream, () => twitchExtensionClient.SendGazeData().Wait(), twitchExtensionClient.UnsubscribeFromGazeStream, logger, false))
+                                                using (var twitchExtensionClientThread = new LoopThread("TwitchExtensionClientThread", TimeSpan.Zero, twitchExtensionClient.SubscribeToGazeStream, () => twitchExtensionClient.SendGazeData().Wait(), twitchExtensionClient.UnsubscribeFromGazeStream, logger, false))
                                                 using (var latencyCalculatorThread = new LoopThread("LatencyCalculatorThread", TimeSpan.FromSeconds(5), calculateLatency, logger, false))
-                                                using (var twitchSession = new TwitchSession(twitchExtensionClient, generalSettings, logger, statistics, loopThread, latencyCalculatorThread))
-                                                using (var toggleEnabledHotkey = new GlobalHotkey(() => toggleGhostEnabled()))
+                                                using (var twitchSession = new TwitchSession(twitchExtensionClient, generalSettings, logger, statistics, twitchExtensionClientThread, latencyCalculatorThread))
+                                                using (var toggleEnabledHotkey = new GlobalHotkey(toggleGhostEnabled))
                                                 {
                                                     // Local functions can refer to ones declared after
                                                     // them, which lets settingsViewModelFactory use

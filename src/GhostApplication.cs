@@ -34,7 +34,7 @@ namespace SoldaFen
             _lastVisible = DateTime.UtcNow;
             
             var mainWindow = MainWindow;
-            if (MainWindow.IsNotNull())
+            if (mainWindow.IsNotNull())
             {
                 mainWindow.Show();
                 // Restores a minimized window before activating it.
