@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using SoldaFen.Model.Twitch;
 using SoldaFen.Properties;
-using UserControl = System.Windows.Controls.UserControl;
 
 namespace SoldaFen.ViewModels
 {

@@ -4,7 +4,6 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using CefSharp;
-using FilterStatus = CefSharp.FilterStatus;
 
 namespace SoldaFen.Model.Twitch
 {
