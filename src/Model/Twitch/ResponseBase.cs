@@ -2,7 +2,7 @@ namespace SoldaFen.Model.Twitch
 {
     public abstract class ResponseBase
     {
-        #region Public Fields
+        #region Public Properties
 
         /// <summary>
         /// Status code from the JSON body, separate from the HTTP status.

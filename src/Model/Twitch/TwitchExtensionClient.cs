@@ -20,7 +20,7 @@ namespace SoldaFen.Model.Twitch
     /// </summary>
     public sealed class TwitchExtensionClient : DisposableBase, INameable
     {
-        #region Private Types
+        #region Private Constants
 
         /// <summary>
         /// Caps a single package. When more points are queued, only the newest are sent and the
